@@ -162,14 +162,16 @@ public class ArenaManager : MonoBehaviour
         }
         else if(Round >= 3 && Round <= 6)
         {
-            // The int overload excludes the maximum, so this always gives 0.
-            m_Configuration = Random.Range(0, 1);
+            // Gives 0 or 1.
+            m_Configuration = Random.Range(0, 2);
         }
         else
         {
             // Gives a value from 0 to 4.
             m_Configuration = Random.Range(0, 5);
         }
+
+        CancelInvoke("RandomCreateTree");
 
         // Must run before AgentEnd, because cars read the new tower and reward in OnEpisodeBegin.
         CreateArena();  // 重置靶场
@@ -179,6 +181,13 @@ public class ArenaManager : MonoBehaviour
             t.GetComponent<CarController>().AgentEnd();                      // 对所有小车发送结束事件
         }
 
+    }
+
+    // 移除被收集的火焰
+    public void RemoveSpecificReward(GameObject rewardObject)
+    {
+        RewardsPosition.Remove(rewardObject.transform);
+        Destroy(rewardObject);
     }
 
     // 按 m_Configuration 设置障碍物，树的数量及生成树的时间间隔
@@ -219,20 +228,35 @@ public class ArenaManager : MonoBehaviour
             Instantiate(Trees, transform.position + T1, Quaternion.identity).transform.parent = TempFolder;
         }
 
-        // Re-schedules itself. Each CreateArena call also starts a new chain, so the chains build
-        // up over rounds, and a value of 9999 only puts the next tree far in the future.
+        // Re-schedules itself. GameOver cancels the chain before CreateArena starts a new one.
         Invoke("RandomCreateTree", GenTreeTime);
     }
 
     // 放置树，塔
     void CreateArena()
     {
+        SetConfig();
+
         int i = 0;
         // 随机生成树
         for (i = 0; i < TreeQty; i++)
         {
             T1 = new Vector3(Random.Range(-ArenaSize.x, ArenaSize.x), 0, Random.Range(-ArenaSize.y, ArenaSize.y));
             Instantiate(Trees, transform.position + T1, Quaternion.identity).transform.parent = TempFolder;
+        }
+
+        for (i = 0; i < BlockQty; i++)
+        {
+            T1 = new Vector3(Random.Range(-ArenaSize.x, ArenaSize.x), 0, Random.Range(-ArenaSize.y, ArenaSize.y));
+            Instantiate(Blocks[Random.Range(0, Blocks.Length)], transform.position + T1, Quaternion.identity).transform.parent = TempFolder;
+        }
+
+        for (i = 0; i < RewardQty; i++)
+        {
+            T1 = new Vector3(Random.Range(-ArenaSize.x, ArenaSize.x), 0, Random.Range(-ArenaSize.y, ArenaSize.y));
+            GameObject Reward = Instantiate(Rewards[Random.Range(0, Rewards.Length)], transform.position + T1, Quaternion.identity);
+            Reward.transform.parent = TempFolder_reward;
+            RewardsPosition.Add(Reward.transform);
         }
 
         // 生成高塔

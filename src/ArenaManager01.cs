@@ -74,13 +74,13 @@ public class ArenaManager01 : MonoBehaviour
         }
         else if (Round >= 4 * number && Round < 5 * number)
         {
-            // The int overload of Random.Range returns only 1 here, so the speed is always 1.5.
-            RandSpeed = Random.Range(1, 2);
+            // A speed of 1.5 to 2.5.
+            RandSpeed = Random.Range(1f, 2f);
             SpawnFish(2, 0.5f + RandSpeed);
         }
         else
         {
-            RandSpeed = Random.Range(1, 2);
+            RandSpeed = Random.Range(1f, 2f);
             SpawnFish(1, 0.5f + RandSpeed);
         }
     }
@@ -226,11 +226,13 @@ public class ArenaManager01 : MonoBehaviour
     {
         Round += 1;
 
-        // HumanAgents do not have EndEpisode called on them; they are only moved back by
-        // ResetArea.
         for (int i = 0; i < CarAgents.Length; i++)
         {
             CarAgents[i].EndEpisode();          // 告诉小车agent游戏结束，重置自己的位置，但不重置 ArenaManager01 的位置
+        }
+        for (int i = 0; i < HumanAgents.Length; i++)
+        {
+            HumanAgents[i].EndEpisode();
         }
         ResetArea();                            // 在小车环境结束时重置 ArenaManager01 的位置
     }

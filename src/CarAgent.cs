@@ -203,6 +203,7 @@ public class CarAgent : Agent
         {
             AddReward(0.6f);
             _controller.isPower = true;
+            _ArenaManager.RemoveSpecificReward(other.gameObject);
         }
 
         // 是否碰到高塔? 如果小车已收集火焰，销毁高塔，奖励，重置环境，否则得到惩罚

@@ -33,7 +33,7 @@ public class CarAgent_01 : Agent
 
     [Tooltip("Should typically be a small value, but we reward the agent for moving in the right direction.")]
     public float TowardsCheckpointReward = .0003f;
-    private string m_NoBuildingAndTreeBehaviorName = "FewBuildingAndTree";
+    private string m_NoBuildingAndTreeBehaviorName = "NoBuildingAndTree";
     private string m_FewBuildingAndTreeBehaviorName = "FewBuildingAndTree";
     private string m_ManyBuildingAndTreeBehaviorName = "ManyBuildingAndTree";
     public NNModel noBuildingAndTreeBrain;
@@ -110,11 +110,9 @@ public class CarAgent_01 : Agent
         Round++;
 
         //Tower는 하나만 생성한다.
-        if (Position_tower == null)
-        {
-            // Looked up once and kept across episodes.
-            Position_tower = _ArenaManager.TowerTransform;
-        }
+        Position_tower = _ArenaManager.TowerTransform;
+        Position_reward = _ArenaManager.GetRandomReward();
+        ConfigureAgent(_ArenaManager.m_Configuration);
 
 
         _rigitBody.velocity = Vector3.zero;
@@ -263,6 +261,8 @@ public class CarAgent_01 : Agent
         if (other.gameObject.CompareTag("reward"))
         {
             AddReward(0.6f);
+            _controller.isPower = true;
+            _ArenaManager.RemoveSpecificReward(other.gameObject);
         }
         // Reaching the tower with power pays +1 and ends the game through the arena manager;
         // reaching it without power scores -1 and ends the episode.
@@ -302,9 +302,9 @@ public class CarAgent_01 : Agent
         }
         else
         {
-            // Zero padding keeps the vector length fixed when there is no target, but it pads 6
-            // floats against the 4 of the other branch, so the size depends on which branch runs.
-            sensor.AddObservation(new float[6]);
+            // Zero padding keeps the vector length fixed when there is no target: 4 floats, as in
+            // the other branch.
+            sensor.AddObservation(new float[4]);
         }
         if (Position_tower != null)
         {
@@ -315,7 +315,7 @@ public class CarAgent_01 : Agent
         }
         else
         {
-            sensor.AddObservation(new float[6]);
+            sensor.AddObservation(new float[4]);
         }
     }
 

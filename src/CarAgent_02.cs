@@ -197,17 +197,16 @@ public class CarAgent_02 : Agent
         }
         if (collision.transform.CompareTag("wall"))
         {
-            // Divided by MaxStep, which would be a division by zero when MaxStep is 0; each
-            // contact step costs as much as the time penalty.
-            AddReward(-1f / MaxStep);
+            // Each contact step costs as much as the time penalty, and nothing when MaxStep is 0.
+            if (MaxStep > 0) AddReward(-1f / MaxStep);
         }
         if (collision.transform.CompareTag("building"))
         {
-            AddReward(-1f / MaxStep);
+            if (MaxStep > 0) AddReward(-1f / MaxStep);
         }
         if (collision.transform.CompareTag("agent"))
         {
-            AddReward(-1f / MaxStep);
+            if (MaxStep > 0) AddReward(-1f / MaxStep);
         }
 
     }
