@@ -99,6 +99,24 @@ public class CoinArenaTests
     }
 
     [Fact]
+    public void DeliveryRadiusShrinksFromRoundOneHundred()
+    {
+        CoinScene scene = Scenes.Coin();
+        Engine.Run(1);
+        CarAgent_02 car = scene.Car;
+        car.Round = 99;
+        car.EndEpisode();
+        Host.Collide(car, Coins(scene)[0].gameObject);
+
+        car.transform.position = scene.Arena.TowerObject.transform.position + new Vector3(0, 0, -8);
+        Engine.Run(1);
+        Assert.Equal(ArenaManager01.eState.ReturnTower, car.State);
+        car.transform.position = scene.Arena.TowerObject.transform.position + new Vector3(0, 0, -6);
+        Engine.Run(1);
+        Assert.Equal(101, car.Round);
+    }
+
+    [Fact]
     public void CarPaysForItsContactsAndNeverInfinitely()
     {
         CoinScene scene = Scenes.Coin();
