@@ -162,7 +162,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Engine.Objects)
             {
-                if (go.tag == tag && !go.Destroyed)
+                if (go.tag == tag)
                 {
                     return go;
                 }
@@ -177,7 +177,7 @@ namespace UnityEngine
 
         public Transform transform => gameObject.transform;
 
-        internal override bool Alive => !Destroyed && gameObject.Alive;
+        internal override bool Alive => gameObject.Alive;
 
         public T GetComponent<T>()
         {

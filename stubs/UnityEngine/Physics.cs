@@ -77,7 +77,7 @@ namespace UnityEngine
             bool found = false;
             foreach (GameObject go in Engine.Objects)
             {
-                if (go.Destroyed || go.GetComponent<Collider>() == null || (layerMask & (1 << go.layer)) == 0)
+                if (go.GetComponent<Collider>() == null || (layerMask & (1 << go.layer)) == 0)
                 {
                     continue;
                 }
