@@ -166,7 +166,9 @@ public static class Scenes
 
     static WheelCollider Wheel(GameObject car, float side, float along)
     {
-        return Make("Wheel", car.transform, car.transform.position + new Vector3(side, -0.2f, along)).AddComponent<WheelCollider>();
+        GameObject wheel = Make("Wheel", car.transform, car.transform.position + new Vector3(side, -0.2f, along));
+        Make("WheelMesh", wheel.transform, wheel.transform.position);
+        return wheel.AddComponent<WheelCollider>();
     }
 
     static GameObject Brick()

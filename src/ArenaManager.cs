@@ -95,15 +95,14 @@ public class ArenaManager : MonoBehaviour
     {
         UpdateMessage();
 
-        // This runs every frame, so with no rewards in the list GameOver fires every frame and
-        // starts a new round each time.
+        // Ends the round once every flame in the list is collected.
         if (RewardsPosition.Count == 0)
         {
             GameOver();                            // 当火焰捡光时也结束回合
         }
 
-        // GetKey is true on every frame the key is held, so holding P runs many rounds in a row.
-        if (Input.GetKey(KeyCode.P))
+        // GetKeyDown is true only on the frame P goes down, so one press ends one round.
+        if (Input.GetKeyDown(KeyCode.P))
         {
             GameOver();                            // 当按结束键p时强制结束回合
         }

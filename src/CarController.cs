@@ -196,7 +196,7 @@ public class CarController : MonoBehaviour
         Quaternion rotation;
         collider.GetWorldPose(out position, out rotation);
 
-        var t = collider.transform;
+        var t = collider.transform.GetChild(0);
 
         t.transform.position = position;
         t.transform.rotation = rotation;

@@ -19,6 +19,13 @@ public class FlameArenaTests
         return new List<float>(sensor.Observations);
     }
 
+    static void PressP()
+    {
+        Input.SetKey(KeyCode.P, true);
+        Engine.Run(1);
+        Input.SetKey(KeyCode.P, false);
+    }
+
     [Fact]
     public void FirstArenaIsConfigurationZeroWithFlamesAndShowsBothCars()
     {
@@ -88,16 +95,15 @@ public class FlameArenaTests
     }
 
     [Fact]
-    public void HoldingPEndsRoundsAndTheConfigurationFollowsTheRound()
+    public void PressingPEndsARoundAndTheConfigurationFollowsTheRound()
     {
         HashSet<int> middle = new HashSet<int>();
         for (int attempt = 0; attempt < 6; attempt++)
         {
             FlameScene scene = Scenes.Flame();
-            Input.SetKey(KeyCode.P, true);
             for (int round = 1; round <= 8; round++)
             {
-                Engine.Run(1);
+                PressP();
                 int config = scene.Arena.m_Configuration;
                 Assert.InRange(config, 0, round < 3 ? 0 : round <= 6 ? 1 : 4);
                 if (round >= 3 && round <= 6)
@@ -115,22 +121,18 @@ public class FlameArenaTests
     public void TreesGrowOverTimeAndARoundEndCancelsThePendingGrowth()
     {
         FlameScene scene = Scenes.Flame();
-        Input.SetKey(KeyCode.P, true);
         do
         {
-            Engine.Run(1);
+            PressP();
         } while (scene.Arena.m_Configuration == 0);
-        Input.SetKey(KeyCode.P, false);
         int trees = Host.Children(scene.TempFolder, "tree").Length;
         Engine.Run((int)(scene.Arena.GenTreeTime / Time.fixedDeltaTime) + 2);
         Assert.True(Host.Children(scene.TempFolder, "tree").Length > trees);
 
-        Input.SetKey(KeyCode.P, true);
         do
         {
-            Engine.Run(1);
+            PressP();
         } while (scene.Arena.m_Configuration != 0);
-        Input.SetKey(KeyCode.P, false);
         trees = Host.Children(scene.TempFolder, "tree").Length;
         Engine.Run(2250);
         Assert.Equal(trees, Host.Children(scene.TempFolder, "tree").Length);

@@ -30,10 +30,13 @@ public class FlameSceneryTests
 
         Input.SetAxis("Jump", 1);
         rear.RevSteering = true;
+        Vector3 wheel = rear.leftWheel.transform.position + new Vector3(0, 1, 0);
+        rear.leftWheel.transform.position = wheel;
         Engine.Run(2);
         Assert.Equal(2500, rear.leftWheel.brakeTorque);
         Assert.Equal(-155, rear.rightWheel.steerAngle);
         Assert.Equal(25, front.leftWheel.steerAngle);
+        Assert.Equal(wheel, Host.Child<Transform>(rear.leftWheel, "WheelMesh").position);
     }
 
     [Fact]

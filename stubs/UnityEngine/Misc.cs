@@ -39,6 +39,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Pressed = new HashSet<KeyCode>();
 
         public static float GetAxis(string axisName)
         {
@@ -48,6 +49,12 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key)
         {
             return s_Keys.Contains(key);
+        }
+
+        // True in the frame the key went down.
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return s_Pressed.Contains(key);
         }
 
         // For the host: hold an axis at a value, or a key down or up.
@@ -60,7 +67,10 @@ namespace UnityEngine
         {
             if (down)
             {
-                s_Keys.Add(key);
+                if (s_Keys.Add(key))
+                {
+                    s_Pressed.Add(key);
+                }
             }
             else
             {
@@ -68,10 +78,16 @@ namespace UnityEngine
             }
         }
 
+        internal static void EndFrame()
+        {
+            s_Pressed.Clear();
+        }
+
         internal static void Clear()
         {
             s_Axes.Clear();
             s_Keys.Clear();
+            s_Pressed.Clear();
         }
     }
 

@@ -254,6 +254,11 @@ namespace UnityEngine
             return Quaternion.Inverse(rotation) * direction;
         }
 
+        public Transform GetChild(int index)
+        {
+            return Children[index];
+        }
+
         public IEnumerator GetEnumerator()
         {
             return Children.ToArray().GetEnumerator();
