@@ -173,7 +173,7 @@ public class ArenaManager01 : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             // Spawn
-            GameObject fishObject = Instantiate(GoldenCoinObject.gameObject) as GameObject;
+            GameObject fishObject = Instantiate(GoldenCoinObject.gameObject);
             fishObject.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
             // Coins spawn 2 units above the zone's centre height.
             T1 = new Vector3(Random.Range(-CoinZoneSize.x, CoinZoneSize.x), 2f, Random.Range(-CoinZoneSize.y, CoinZoneSize.y));

@@ -147,7 +147,7 @@ public class CarController : MonoBehaviour
     {
         if (Physics.Raycast(MuzzlePosition.position, transform.forward, out hit, HitLength, _layerMask))
         {
-            Debug.DrawLine(MuzzlePosition.transform.position, hit.transform.position, Color.white); ;
+            Debug.DrawLine(MuzzlePosition.transform.position, hit.transform.position, Color.white);
             isTarget = true;
         }
         else
