@@ -14,10 +14,10 @@ public class CarAgent : Agent
     private ArenaManager _ArenaManager;     // 场景控制器
     private Transform DestinationTower;     // 高塔位置
     private Transform RewardPosition;       // 未收集的火焰位置，由该类的父类生成
-    private Transform TempTrf;              // 临时变量，火焰
-    private Transform TempTrf1;             // 临时变量，高塔
-    private Vector3 dirToTarget;            // 临时变量，自己到火焰的方向
-    private Vector3 dirToTarget1;           // 临时变量，自己到高塔的方向
+    private Transform TempTrf_reward;       // 临时变量，火焰
+    private Transform TempTrf_tower;        // 临时变量，高塔
+    private Vector3 dirToTarget_reward;     // 临时变量，自己到火焰的方向
+    private Vector3 dirToTarget_tower;      // 临时变量，自己到高塔的方向
     [HideInInspector]
     public int Round;                       // 回合数
     bool isWall;                            // 是否撞墙？
@@ -89,8 +89,8 @@ public class CarAgent : Agent
             else
             {
                 //If the Car is on the Top of the Tower, Reset its Position.
-                float TempFloat = 5f;
-                transform.position = transform.position + new Vector3(Random.Range(-TempFloat, TempFloat), 12, Random.Range(-TempFloat, TempFloat));
+                float range = 5f;
+                transform.position = transform.position + new Vector3(Random.Range(-range, range), 12, Random.Range(-range, range));
             }
         }
     }
@@ -124,16 +124,16 @@ public class CarAgent : Agent
         // 画射线，看小车观测到的小车朝向与指向点是否正确
         if (_controller.isPower)
         {
-            if (TempTrf1 != null)
+            if (TempTrf_tower != null)
             {
-                Debug.DrawLine(transform.position, TempTrf1.position, Color.blue);
+                Debug.DrawLine(transform.position, TempTrf_tower.position, Color.blue);
             }
         }
         else
         {
-            if (TempTrf != null)
+            if (TempTrf_reward != null)
             {
-                Debug.DrawLine(transform.position, TempTrf.position, Color.red);
+                Debug.DrawLine(transform.position, TempTrf_reward.position, Color.red);
             }
         }
     }
@@ -241,10 +241,10 @@ public class CarAgent : Agent
         // 观测：没有火焰位置就填0
         if (RewardPosition != null)
         {
-            TempTrf = RewardPosition;
-            dirToTarget = (TempTrf.transform.position - transform.position).normalized;
-            sensor.AddObservation(transform.InverseTransformPoint(TempTrf.transform.position)); // 观测：火焰位置，用小车坐标系表示
-            sensor.AddObservation(transform.InverseTransformDirection(dirToTarget));     // 观测：火焰方向，用小车坐标系表示
+            TempTrf_reward = RewardPosition;
+            dirToTarget_reward = (TempTrf_reward.transform.position - transform.position).normalized;
+            sensor.AddObservation(transform.InverseTransformPoint(TempTrf_reward.transform.position)); // 观测：火焰位置，用小车坐标系表示
+            sensor.AddObservation(transform.InverseTransformDirection(dirToTarget_reward));     // 观测：火焰方向，用小车坐标系表示
         }
         else
         {
@@ -256,10 +256,10 @@ public class CarAgent : Agent
         // 观测：没有位置就填0
         if (DestinationTower != null)
         {
-            TempTrf1 = DestinationTower;
-            dirToTarget1 = (TempTrf1.transform.position - transform.position).normalized;
-            sensor.AddObservation(transform.InverseTransformPoint(TempTrf1.transform.position));  // 观测：塔位置，用小车坐标系表示
-            sensor.AddObservation(transform.InverseTransformDirection(dirToTarget1));     // 观测：塔方向，用小车坐标系表示
+            TempTrf_tower = DestinationTower;
+            dirToTarget_tower = (TempTrf_tower.transform.position - transform.position).normalized;
+            sensor.AddObservation(transform.InverseTransformPoint(TempTrf_tower.transform.position));  // 观测：塔位置，用小车坐标系表示
+            sensor.AddObservation(transform.InverseTransformDirection(dirToTarget_tower));     // 观测：塔方向，用小车坐标系表示
         }
         else
         {
@@ -272,12 +272,12 @@ public class CarAgent : Agent
             // This reward shaping uses the directions from this same call, so when a target is
             // null the direction from an earlier step is used. For example, a speed of 10 aimed
             // straight at the target adds 0.01 per step.
-            float _dot = Vector3.Dot(dirToTarget1, _rigitBody.velocity);
+            float _dot = Vector3.Dot(dirToTarget_tower, _rigitBody.velocity);
             AddReward(0.001f * _dot);
         }
         else
         {
-            float _dot = Vector3.Dot(dirToTarget, _rigitBody.velocity);
+            float _dot = Vector3.Dot(dirToTarget_reward, _rigitBody.velocity);
             AddReward(0.001f * _dot);
         }
     }
