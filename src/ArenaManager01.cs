@@ -46,7 +46,7 @@ public class ArenaManager01 : MonoBehaviour
     // 场景复位
     public void ResetArea()
     {
-        RemoveAllFish(); 
+        RemoveAllCoins(); 
         PlaceCarAgent();                             // 将小车移动到初始位置
         PlaceTower();                                // 生成高塔
 
@@ -55,47 +55,47 @@ public class ArenaManager01 : MonoBehaviour
         int number = 20;
         if (Round < number)
         {
-            SpawnFish(8, 0.5f);
+            SpawnCoins(8, 0.5f);
         }
         else if (Round >= number && Round < 2 * number)
         {
             RandSpeed = Random.Range(0.5f, 1.0f);
-            SpawnFish(6, 0.5f + RandSpeed);
+            SpawnCoins(6, 0.5f + RandSpeed);
         }
         else if (Round >= 2 * number && Round < 3 * number)
         {
             RandSpeed = Random.Range(1.0f, 1.5f);
-            SpawnFish(4, 0.5f + RandSpeed);
+            SpawnCoins(4, 0.5f + RandSpeed);
         }
         else if (Round >= 3 * number && Round < 4 * number)
         {
             RandSpeed = Random.Range(1.0f, 1.5f);
-            SpawnFish(3, 0.5f + RandSpeed);
+            SpawnCoins(3, 0.5f + RandSpeed);
         }
         else if (Round >= 4 * number && Round < 5 * number)
         {
             // A speed of 1.5 to 2.5.
             RandSpeed = Random.Range(1f, 2f);
-            SpawnFish(2, 0.5f + RandSpeed);
+            SpawnCoins(2, 0.5f + RandSpeed);
         }
         else
         {
             RandSpeed = Random.Range(1f, 2f);
-            SpawnFish(1, 0.5f + RandSpeed);
+            SpawnCoins(1, 0.5f + RandSpeed);
         }
     }
 
     // 已收集的金币
-    public void RemoveSpecificFish(GameObject fishObject)
+    public void RemoveSpecificCoin(GameObject coinObject)
     {
-        // The coin is taken out of the list before it is destroyed, so FishRemaining goes down at
+        // The coin is taken out of the list before it is destroyed, so CoinsRemaining goes down at
         // once.
-        fishList.Remove(fishObject);
-        Destroy(fishObject);
+        fishList.Remove(coinObject);
+        Destroy(coinObject);
     }
 
     // 剩下的金币
-    public int FishRemaining
+    public int CoinsRemaining
     {
         get { return fishList.Count; }
     }
@@ -120,7 +120,7 @@ public class ArenaManager01 : MonoBehaviour
     }
 
     // 移除所有大金币
-    void RemoveAllFish()
+    void RemoveAllCoins()
     {
         // On the first call the list is still empty and is only replaced here.
         if (fishList != null)
@@ -168,22 +168,22 @@ public class ArenaManager01 : MonoBehaviour
     }
 
     // 生成大金币
-    void SpawnFish(int count, float fishSpeed)
+    void SpawnCoins(int count, float coinSpeed)
     {
         for (int i = 0; i < count; i++)
         {
             // Spawn
-            GameObject fishObject = Instantiate(GoldenCoinObject.gameObject);
-            fishObject.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
+            GameObject coinObject = Instantiate(GoldenCoinObject.gameObject);
+            coinObject.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
             // Coins spawn 2 units above the zone's centre height.
             T1 = new Vector3(Random.Range(-CoinZoneSize.x, CoinZoneSize.x), 2f, Random.Range(-CoinZoneSize.y, CoinZoneSize.y));
-            fishObject.transform.position = CoinZone.position + T1;
-            fishObject.transform.parent = TempFolder_coin.transform;
+            coinObject.transform.position = CoinZone.position + T1;
+            coinObject.transform.parent = TempFolder_coin.transform;
 
             // Register
-            fishList.Add(fishObject);
-            fishObject.GetComponent<GoldenCoin>().MoveSpeed = fishSpeed;
-            fishObject.GetComponent<GoldenCoin>().Zone = CoinZone;
+            fishList.Add(coinObject);
+            coinObject.GetComponent<GoldenCoin>().MoveSpeed = coinSpeed;
+            coinObject.GetComponent<GoldenCoin>().Zone = CoinZone;
         }
     }
 

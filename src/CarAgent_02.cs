@@ -210,14 +210,14 @@ public class CarAgent_02 : Agent
         }
 
     }
-    private void EatCoin(GameObject fishObject)
+    private void EatCoin(GameObject coinObject)
     {
         // A second coin is ignored while one is held, and the coin is removed only when it is
         // taken.
         if (isFull) return;
         isFull = true;
         State = ArenaManager01.eState.ReturnTower;
-        _ArenaManager.RemoveSpecificFish(fishObject);
+        _ArenaManager.RemoveSpecificCoin(coinObject);
 
         AddReward(1f);
         Debug.Log("eat coin, round " + Round);

@@ -203,7 +203,7 @@ public class HumanAgent_02 : Agent
         }
     }
 
-    private void EatCoin(GameObject fishObject)
+    private void EatCoin(GameObject coinObject)
     {
         // Only one coin can be carried, so later coin contacts are ignored.
         if (isFull) return;
@@ -211,7 +211,7 @@ public class HumanAgent_02 : Agent
         isFull = true;
         State = ArenaManager01.eState.ReturnTower;
 
-        _ArenaManager.RemoveSpecificFish(fishObject);
+        _ArenaManager.RemoveSpecificCoin(coinObject);
         AddReward(1f);
         Debug.Log($"eat coin, round {Round}");
     }

@@ -23,7 +23,7 @@ public class CoinArenaTests
         CoinScene scene = Scenes.Coin();
         Engine.Run(2);
 
-        Assert.Equal(8, scene.Arena.FishRemaining);
+        Assert.Equal(8, scene.Arena.CoinsRemaining);
         Assert.Equal(8, Coins(scene).Length);
         Assert.Equal("Episode: 0\nID: 1 Round: 0 win: 0 State: SearchCoin Reward: -0.000\nID: 2 Round: 0 win: 0 State: SearchCoin Reward: -0.000\n",
             scene.Arena._text.text);
@@ -83,7 +83,7 @@ public class CoinArenaTests
         Host.Collide(car, coins[1].gameObject);
         Assert.Equal(before + 1, car.GetCumulativeReward(), 5);
         Assert.Equal(ArenaManager01.eState.ReturnTower, car.State);
-        Assert.Equal(7, scene.Arena.FishRemaining);
+        Assert.Equal(7, scene.Arena.CoinsRemaining);
         Engine.Run(1);
         Assert.True(coins[0] == null);
         Assert.True(coins[1] != null);
@@ -94,7 +94,7 @@ public class CoinArenaTests
         Assert.Equal(carried + 2, car.LastEpisodeReward, 5);
         Assert.Equal(1, scene.Arena.Round);
         Assert.Equal(1, car.Round);
-        Assert.Equal(8, scene.Arena.FishRemaining);
+        Assert.Equal(8, scene.Arena.CoinsRemaining);
         Assert.Equal(controller.StartPosition, car.transform.position);
     }
 
