@@ -115,8 +115,7 @@ public class CarController01 : MonoBehaviour
     private float currentbreakForce;
     private bool isBreaking;
     /// <summary>
-    /// Keyboard path; the FixedUpdate shown here never calls GetInput, HandleMotor or
-    /// HandleSteering.
+    /// Keyboard path; FixedUpdate never calls GetInput, HandleMotor or HandleSteering.
     /// </summary>
     private void GetInput()
     {
